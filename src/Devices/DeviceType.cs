@@ -1,0 +1,8 @@
+namespace Ixtetor.Vcp.IdentityDevice.Devices;
+
+public enum DeviceType
+{
+    Phone,
+    Tablet,
+    Desktop
+}

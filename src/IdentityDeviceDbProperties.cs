@@ -1,0 +1,6 @@
+namespace Ixtetor.Vcp.IdentityDevice;
+
+public static class IdentityDeviceDbProperties
+{
+    public static string DbTablePrefix { get; set; } = "Vcp";
+}
