@@ -1,4 +1,3 @@
-using System;
 using Ixtetor.Vcp.Domain.Entities;
 
 namespace Ixtetor.Vcp.IdentityDevice.Devices;

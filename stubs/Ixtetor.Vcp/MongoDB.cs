@@ -28,28 +28,25 @@ public interface IMongoModelBuilder
 
 public abstract class VcpMongoDbContext : IVcpMongoDbContext, IMongoModelBuilder
 {
-    private Dictionary<Type, string>? _collectionNames;
-
-    public IMongoDatabase Database { get; internal set; } = null!;
+    private readonly Dictionary<Type, string> _collectionNames = new();
+    private IMongoDatabase _database = null!;
 
     protected virtual void CreateModel(IMongoModelBuilder modelBuilder) { }
+
+    internal void Initialize(IMongoDatabase database)
+    {
+        _database = database;
+        CreateModel(this);
+    }
 
     void IMongoModelBuilder.Entity<TEntity>(Action<MongoEntityModelBuilder> buildAction)
     {
         var builder = new MongoEntityModelBuilder();
         buildAction(builder);
-        _collectionNames![typeof(TEntity)] = builder.CollectionName ?? typeof(TEntity).Name;
+        _collectionNames[typeof(TEntity)] = builder.CollectionName ?? typeof(TEntity).Name;
     }
 
-    public IMongoCollection<T> Collection<T>()
-    {
-        if (_collectionNames == null)
-        {
-            _collectionNames = new();
-            CreateModel(this);
-        }
-        return Database.GetCollection<T>(_collectionNames.GetValueOrDefault(typeof(T), typeof(T).Name));
-    }
+    public IMongoCollection<T> Collection<T>() => _database.GetCollection<T>(_collectionNames.GetValueOrDefault(typeof(T), typeof(T).Name));
 }
 
 public interface IMongoDbContextProvider<TContext>
@@ -57,8 +54,7 @@ public interface IMongoDbContextProvider<TContext>
     Task<TContext> GetDbContextAsync(CancellationToken cancellationToken = default);
 }
 
-// Reads the connection string that the context's [ConnectionStringName] names as a .NET host reads
-// it from the environment; one client per connection string.
+// Reads the context's connection string from the environment, as a .NET host does.
 public class MongoDbContextProvider<TContext> : IMongoDbContextProvider<TContext> where TContext : VcpMongoDbContext, new()
 {
     private static readonly ConcurrentDictionary<string, MongoClient> Clients = new();
@@ -67,9 +63,10 @@ public class MongoDbContextProvider<TContext> : IMongoDbContextProvider<TContext
     {
         var name = typeof(TContext).GetCustomAttribute<ConnectionStringNameAttribute>()!.Name;
         var connectionString = Environment.GetEnvironmentVariable("ConnectionStrings__" + name)
-            ?? throw new InvalidOperationException($"Connection string '{name}' is not set.");
-        var database = Clients.GetOrAdd(connectionString, s => new MongoClient(s)).GetDatabase(MongoUrl.Create(connectionString).DatabaseName);
-        return Task.FromResult(new TContext { Database = database });
+            ?? throw new InvalidOperationException($"No connection string {name}");
+        var context = new TContext();
+        context.Initialize(Clients.GetOrAdd(connectionString, s => new MongoClient(s)).GetDatabase(MongoUrl.Create(connectionString).DatabaseName));
+        return Task.FromResult(context);
     }
 }
 

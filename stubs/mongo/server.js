@@ -1,16 +1,12 @@
-// Stand-in for a MongoDB server: collections in memory, and the MongoDB wire protocol on 127.0.0.1
-// (port from PORT, default 27017) for the commands this module's driver calls send. bson encodes
-// the documents; mingo runs the queries, pipelines and update operators.
+// Stand-in for a MongoDB server: in-memory collections behind the wire protocol on 127.0.0.1:PORT
+// (default 27017), for the commands this module sends; bson and mingo do the work.
 const net = require('net');
 const { BSON, Long } = require('bson');
 const mingo = require('mingo');
 
 const collections = {};
 const collection = (command, name) => (collections[command.$db + '.' + command[name]] ??= []);
-const hello = () => ({
-  ismaster: true, isWritablePrimary: true, helloOk: true, minWireVersion: 0, maxWireVersion: 21,
-  maxBsonObjectSize: 16777216, maxMessageSizeBytes: 48000000, maxWriteBatchSize: 100000, ok: 1,
-});
+const hello = () => ({ ismaster: true, isWritablePrimary: true, helloOk: true, maxWireVersion: 21, ok: 1 });
 const commands = {
   hello, isMaster: hello,
   insert(command) {
@@ -25,18 +21,10 @@ const commands = {
     const documents = collection(command, 'update');
     let n = 0, nModified = 0;
     for (const { q, u, multi } of command.updates) {
-      if (Object.keys(u)[0].startsWith('$')) {
-        const result = (multi ? mingo.updateMany : mingo.updateOne)(documents, q, u);
-        n += result.matchedCount;
-        nModified += result.modifiedCount;
-      } else {
-        const index = documents.findIndex(document => new mingo.Query(q).test(document));
-        if (index < 0) continue;
-        const replacement = { _id: documents[index]._id, ...u };
-        n++;
-        nModified += !BSON.serialize(documents[index]).equals(BSON.serialize(replacement));
-        documents[index] = replacement;
-      }
+      const update = Object.keys(u)[0].startsWith('$') ? u : [{ $replaceWith: { $literal: u } }];
+      const result = (multi ? mingo.updateMany : mingo.updateOne)(documents, q, update);
+      n += result.matchedCount;
+      nModified += result.modifiedCount;
     }
     return { n, nModified, ok: 1 };
   },
