@@ -179,7 +179,7 @@ public class MongoDeviceRepository
     }
 
     /// <summary>
-    /// Loads without details, flips IsActive and saves at once; throws if the id does not exist.
+    /// Loads without details, sets IsActive and saves at once; throws if the id does not exist.
     /// </summary>
     public virtual async Task<Device> ActivateAsync(
         Guid id,
